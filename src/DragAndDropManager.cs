@@ -98,7 +98,7 @@ public class DragAndDropManager : MonoBehaviour
 
             if (Input.GetMouseButtonUp(0))
             {
-                if(gm.screenMode == ScreenMode.GAME)
+                if(gm.screenMode == ScreenMode.CONTEST)
                 {
                     // Drop test uses the dragged word's own collider box (half extents from
                     // WordClicked), so it must overlap a left word to land.
@@ -261,7 +261,7 @@ public class DragAndDropManager : MonoBehaviour
     {
         if (gm.tutorial)
         {
-            if (gm.screenMode == ScreenMode.GAME)
+            if (gm.screenMode == ScreenMode.CONTEST)
             {
                 gm.tutorials[1].gameObject.SetActive(false);
             }
@@ -299,7 +299,7 @@ public class DragAndDropManager : MonoBehaviour
 
         currentObject = ddPref;
 
-        if (gm.screenMode == ScreenMode.GAME)
+        if (gm.screenMode == ScreenMode.CONTEST)
         {
             currentObject.SetSprite(rightSprites[1]);
         }

@@ -56,9 +56,9 @@ public class FinishButtonHandler : MonoBehaviour
         if (allowClick == false || _gameCompleted)
             return;
 
-        gm.PlaySound(Sounds.BUTTON_SOUND);
+        gm.PlaySound(0, 0);
         allowClick = false;
-        if (gm.screenMode == ScreenMode.GAME)
+        if (gm.screenMode == ScreenMode.CONTEST)
         {
             gm.FinishButtonClicked();
         }

@@ -30,7 +30,7 @@ public class GameManager : MonoBehaviour
 		public List<PlatformBildirim> platformBildirim { get; set; }     
 	}
 
-    private const string domainPrefix = "https://wordgame.example";
+    public string domainPrefix = "https://wordgame.example";
 
     public int maxWordRowCap;
     [HideInInspector]
@@ -494,6 +494,7 @@ public class GameManager : MonoBehaviour
             if(boxInfo.index == 0)
             {
                 boxChild.GetComponent<Collider2D>().enabled = true;
+                boxChild.GetComponent<StartButtonHandler>().allowClick = true;
             }
             else
             {
@@ -503,6 +504,7 @@ public class GameManager : MonoBehaviour
         else
         {
             boxChild.GetComponent<Collider2D>().enabled = true;
+            boxChild.GetComponent<StartButtonHandler>().allowClick = true;
         }
 
         Transform progressChild = boxChild.FindChild("ProgressParent/Progress");
@@ -1151,6 +1153,10 @@ public class GameManager : MonoBehaviour
     {
         fbh.Deactivate();
         bbh.Deactivate();
+        foreach (GameObject box in boxes)
+        {
+            box.GetComponent<StartButtonHandler>().Deavtivate();
+        }
     }
 
     private IEnumerator SaveUserStatsRoutie()

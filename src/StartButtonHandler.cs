@@ -62,6 +62,6 @@ public class StartButtonHandler : MonoBehaviour {
 
         // Cleared before the call so the start cannot be triggered twice.
         allowClick = false;
-        gm.StartButtonClicked(-1, null);
+        gm.StartButtonClicked(transform.GetSiblingIndex(), gameObject);
     }
 }

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CategoryAnimationPrefs : MonoBehaviour {
+
+    public AnimDirection animDirection;
+}
