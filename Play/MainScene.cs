@@ -123,8 +123,8 @@ public static class MainScene
 
         // The words prefab: an asset, outside the scene, copied once for each row of a round.
         GameObject prefab = Obj("WordsPrefab", null, 0, 0, -1);
-        Word(prefab, "Word Left", DragDrop.DROP, -0.9f);
-        Word(prefab, "Word Right", DragDrop.DRAG, 0.9f);
+        Word(prefab, "Word Left", DragDrop.DROP, -0.9f, ddm.leftSprites[0]);
+        Word(prefab, "Word Right", DragDrop.DRAG, 0.9f, ddm.rightSprites[0]);
         gm.wordsPrefab = Engine.Asset(prefab);
         gm.wordsParent = Obj("Words", null, 0, 0.8f, -1);
 
@@ -199,9 +199,10 @@ public static class MainScene
         return tm;
     }
 
-    private static void Word(GameObject prefab, string name, DragDrop dragDrop, float circleX)
+    private static void Word(GameObject prefab, string name, DragDrop dragDrop, float circleX, Sprite idle)
     {
         GameObject word = Image(name, prefab, 0, 0, 0);
+        word.GetComponent<SpriteRenderer>().sprite = idle;
         Collider(word, 2, 0.8f);
         word.AddComponent<DragAndDropPrefs>().dragDrop = dragDrop;
         Text("Text", word, 0, 0, "");
