@@ -38,6 +38,6 @@ public class AlarmReceiver : MonoBehaviour
         notification.id = id;
         notifications.Add(notification);
 
-        Debug.Log("Notification " + id + " at " + notification.fireTime.ToString("yyyy-MM-dd HH:mm:ss") + ": " + title + " - " + subtitle + " - " + message);
+        Debug.Log("Notification " + id + (exact ? " (exact)" : "") + " at " + notification.fireTime.ToString("yyyy-MM-dd HH:mm:ss") + ": " + title + " - " + subtitle + " - " + message);
     }
 }

@@ -48,8 +48,8 @@ public sealed class GameServer : IDisposable
                 return;
             }
             DateTime now = Clock();
-            // The week ends on Sunday at 23:59:59.
-            DateTime weekEnd = now.Date.AddDays(((7 - (int)now.DayOfWeek) % 7) + 1).AddSeconds(-1);
+            // The week runs from Sunday to Saturday and ends on Saturday at 23:59:59.
+            DateTime weekEnd = now.Date.AddDays(7 - (int)now.DayOfWeek).AddSeconds(-1);
             string body = (context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath) switch
             {
                 "GET /game/time" => now.ToString("yyyy-MM-dd HH:mm:ss"),

@@ -293,16 +293,16 @@ public class JobTests : GameTest
     [Fact]
     public void Server_DataSchedulesTheNotificationsStillAhead()
     {
-        // A Wednesday: the week ends on Sunday at 23:59:59, so the entries for Monday and Tuesday
+        // A Wednesday: the week ends on Saturday at 23:59:59, so the entries for Sunday to Tuesday
         // have passed.
         server.Clock = () => new DateTime(2026, 12, 9, 10, 0, 0);
         Launch();
 
         Assert.Contains("Server Time: 2026-12-09 10:00:00", Log);
-        Assert.Contains("YarismaEnd Time: 2026-12-13 23:59:59", Log);
+        Assert.Contains("YarismaEnd Time: 2026-12-12 23:59:59", Log);
         AlarmReceiver.LocalNotification[] scheduled = Camera.main.GetComponent<AlarmReceiver>().notifications.ToArray();
-        Assert.Equal(new[] { 2, 2, 3, 3, 4, 4, 5, 5, 6, 6 }, scheduled.Select(n => n.id));
-        Assert.StartsWith("Acquire", scheduled[0].message);
+        Assert.Equal(new[] { 3, 3, 4, 4, 5, 5, 6, 6 }, scheduled.Select(n => n.id));
+        Assert.StartsWith("Evidence", scheduled[0].message);
         Assert.InRange((scheduled[0].fireTime - DateTime.Now).TotalSeconds, 8990, 9000);
     }
 
