@@ -34,13 +34,13 @@ public class RuleTests : GameTest
         Assert.Equal("%20.0", Text("HeaderContest/CategoryPercent"));
 
         Run("click FooterContest/Finish", "wait 2");
-        Assert.Equal(4, Camera.main.GetComponent<DatabaseManager>().userNotAnswered.Count);
+        Assert.Equal(4, Dm.userNotAnswered.Count);
         MatchAll(false);
         Run("click FooterContest/Finish", "wait 1.5");
         Assert.Equal("%20.0", Text("HeaderContest/CategoryPercent"));
         Assert.Contains("\"wrong\":1", PlayerPrefs.GetString("userStats"));
 
         Run("click FooterContest/Finish", "wait 2");
-        Assert.Equal(4, Camera.main.GetComponent<DatabaseManager>().userNotAnswered.Count);
+        Assert.Equal(4, Dm.userNotAnswered.Count);
     }
 }
