@@ -15,6 +15,11 @@ public class DragAndDropPrefs : MonoBehaviour
     /// </summary>
     private bool intentionally;
 
+    /// <summary>
+    /// Set while a move has a drop word lowered, so a move cut short is not lowered twice.
+    /// </summary>
+    private bool lowered;
+
     private Vector3 dictPos;
 
     void Start()
@@ -71,13 +76,14 @@ public class DragAndDropPrefs : MonoBehaviour
 
         Vector3 startPos = transform.position;
 
-        if (dragDrop == DragDrop.DROP && intentionally == false)
+        if (dragDrop == DragDrop.DROP && intentionally == false && !lowered)
         {
             Renderer[] rs = GetComponentsInChildren<Renderer>(true);
             foreach (Renderer r in rs)
             {
                 r.sortingOrder -= 5;
             }
+            lowered = true;
         }
 
         float timer = 0;
@@ -101,13 +107,14 @@ public class DragAndDropPrefs : MonoBehaviour
                 r.sortingOrder -= 5;
             }
         }
-        else if (dragDrop == DragDrop.DROP && intentionally == false)
+        else if (dragDrop == DragDrop.DROP && intentionally == false && lowered)
         {
             Renderer[] rs = GetComponentsInChildren<Renderer>(true);
             foreach (Renderer r in rs)
             {
                 r.sortingOrder += 5;
             }
+            lowered = false;
         }
 
         GetComponent<Collider2D>().enabled = true;
@@ -130,13 +137,14 @@ public class DragAndDropPrefs : MonoBehaviour
 
         Vector3 startPos = transform.position;
 
-        if (dragDrop == DragDrop.DROP && intentionally == false)
+        if (dragDrop == DragDrop.DROP && intentionally == false && !lowered)
         {
             Renderer[] rs = GetComponentsInChildren<Renderer>(true);
             foreach (Renderer r in rs)
             {
                 r.sortingOrder -= 5;
             }
+            lowered = true;
         }
 
         float timer = 0;
@@ -158,13 +166,14 @@ public class DragAndDropPrefs : MonoBehaviour
                 r.sortingOrder -= 5;
             }                      
         }
-        else if (dragDrop == DragDrop.DROP && intentionally == false)
+        else if (dragDrop == DragDrop.DROP && intentionally == false && lowered)
         {
             Renderer[] rs = GetComponentsInChildren<Renderer>(true);
             foreach (Renderer r in rs)
             {
                 r.sortingOrder += 5;
             }
+            lowered = false;
         }
 
         GetComponent<Collider2D>().enabled = true;

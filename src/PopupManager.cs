@@ -33,7 +33,8 @@ public class PopupManager : MonoBehaviour {
         content.text = contentText;
 
         // Stopping first keeps two show animations from fighting over the scale when shows
-        // overlap.
+        // overlap, and a close still running from hiding the new popup.
+        StopCoroutine("ClosePopupPanel");
         StopCoroutine("ShowPopupPanel");
 		StartCoroutine("ShowPopupPanel", delay);
     }
@@ -45,6 +46,7 @@ public class PopupManager : MonoBehaviour {
         // The restart, quit and close buttons are only enabled here.
         gameEndButtons.SetActive(true);
 
+        StopCoroutine("ClosePopupPanel");
         StopCoroutine("ShowPopupPanel");
         StartCoroutine("ShowPopupPanel", 0.0f);
     }

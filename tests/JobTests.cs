@@ -243,6 +243,15 @@ public class JobTests : GameTest
         Run("click PopupParent/Popup/GameEndButtons/Close", "wait 1.5");
 
         Assert.False(Find("PopupParent").activeSelf);
+
+        // A popup shown while the last one is still closing stays shown.
+        PopupManager pm = Camera.main.GetComponent<PopupManager>();
+        pm.ShowPopup("Header", "Content");
+        Run("wait 1.5", "click PopupParent/Popup/GameEndButtons/Close", "wait 0.5");
+        pm.ShowPopup("Header", "Content");
+        Run("wait 1.5");
+        Assert.True(Find("PopupParent").activeSelf);
+        Near(1, Find("PopupParent/Popup").transform.localScale.x);
     }
 
     [Fact]
