@@ -1353,22 +1353,22 @@ public class GameManager : MonoBehaviour
     public void ShowTextInDictionary(string text, bool isRightHandSide)
     {
         // The text is a one-based row number shown in the circle; it is converted to a list index.
-        int newText = int.Parse(text) - 1;
+        int rowIndex = int.Parse(text) - 1;
         if(isRightHandSide)
         {
             StopCoroutine("TypeAnimationEN");
             StopCoroutine("TypeAnimationTR");
             // Assumes the word is not empty; Substring(0, 1) fails on an empty string.
-            StartCoroutine("TypeAnimationEN", currentWords[newText].en2.Substring(0, 1).ToUpper(new CultureInfo("en-US")) + currentWords[newText].en2.Substring(1));
+            StartCoroutine("TypeAnimationEN", currentWords[rowIndex].en2.Substring(0, 1).ToUpper(new CultureInfo("en-US")) + currentWords[rowIndex].en2.Substring(1));
         }
         else
         {
             StopCoroutine("TypeAnimationEN");
             StopCoroutine("TypeAnimationTR");
-            StartCoroutine("TypeAnimationEN", currentWords[newText].en1.Substring(0, 1).ToUpper(new CultureInfo("en-US")) + currentWords[newText].en1.Substring(1));
+            StartCoroutine("TypeAnimationEN", currentWords[rowIndex].en1.Substring(0, 1).ToUpper(new CultureInfo("en-US")) + currentWords[rowIndex].en1.Substring(1));
         }
         // Uses Turkish culture so that the Turkish dotted/dotless i is uppercased correctly.
-        StartCoroutine("TypeAnimationTR", currentWords[newText].tr1.Substring(0, 1).ToUpper(new CultureInfo("tr-TR")) + currentWords[newText].tr1.Substring(1));
+        StartCoroutine("TypeAnimationTR", currentWords[rowIndex].tr1.Substring(0, 1).ToUpper(new CultureInfo("tr-TR")) + currentWords[rowIndex].tr1.Substring(1));
     }
 
     private IEnumerator TypeAnimationTR(string text)
