@@ -202,11 +202,11 @@ public class GameManager : MonoBehaviour
         StartCoroutine(SendRequest(YarismaTimeResponse, "/game/weekEndDate", null));
         StartCoroutine(SendRequest(PlatformBildirimResponse, "/game/platformBildirim", fields));
 
-        // Half of the camera's visible width; used as the x position for the sound button on the
-        // left and the exit button on the right.
-        float currentOrthoSize = GetComponent<Camera>().aspect * GetComponent<Camera>().orthographicSize * 0.5f;
-		soundBH.transform.position = new Vector3(-currentOrthoSize, soundBH.transform.position.y, soundBH.transform.position.z);
-        ebh.transform.position = new Vector3(currentOrthoSize, ebh.transform.position.y, ebh.transform.position.z);
+        // A quarter of the camera's visible width; used as the x position for the sound button on
+        // the left and the exit button on the right.
+        float buttonX = GetComponent<Camera>().aspect * GetComponent<Camera>().orthographicSize * 0.5f;
+		soundBH.transform.position = new Vector3(-buttonX, soundBH.transform.position.y, soundBH.transform.position.z);
+        ebh.transform.position = new Vector3(buttonX, ebh.transform.position.y, ebh.transform.position.z);
 
         float xDiff = dictRightBar.transform.position.x - dictMiddleBar.transform.position.x;
         // Stretches the middle bar to fill the gap up to the right bar; the factor of 10 assumes
