@@ -89,7 +89,7 @@ public class DragAndDropManager : MonoBehaviour
     {
         if (currentObject != null)
         {
-            campoint = (Vector2) Camera.main.ScreenToWorldPoint(Input.mousePosition);
+            campoint = Camera.main.ScreenToWorldPoint(Input.mousePosition);
             deltaPos = campoint - prePos;
 
             currentObject.transform.position += new Vector3(deltaPos.x, deltaPos.y, 0);
