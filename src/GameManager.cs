@@ -674,10 +674,9 @@ public class GameManager : MonoBehaviour
             nw.name = "Words" + i;
             nw.transform.parent = wordsParent.transform;
 
-            float yPos = 0;
             // Centres the rows vertically: with 3 rows and a spacing of 1, the y offsets are 1, 0
             // and -1, plus the parent's y.
-            yPos = (currentWords.Count - 1) * distanceBetweenRows * 0.5f - i * distanceBetweenRows + wordsParent.transform.position.y;
+            float yPos = (currentWords.Count - 1) * distanceBetweenRows * 0.5f - i * distanceBetweenRows + wordsParent.transform.position.y;
             nw.transform.localPosition += new Vector3(0, yPos, 0);
             
             Transform leftPart = nw.transform.FindChild("Word Left");
